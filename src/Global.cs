@@ -1,0 +1,12 @@
+using WPFDevelopers.Controls;
+
+
+namespace Ask.App
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    class Global
+    {
+    }
+}
