@@ -13,7 +13,7 @@ namespace Ask.App
     internal static class ApiClient
     {
         static HttpClient _client=new HttpClient();
-        static string _hostUrl = "https://api.question-bank.example/v1";
+        static string _hostUrl = System.Configuration.ConfigurationManager.AppSettings["HostUrl"] ?? "https://api.question-bank.example/v1";
         public static List<AppVerResult> AppVer(int app_ver)
         {
             var url = string.Format("{0}/appver?ver={1}", _hostUrl, app_ver);
