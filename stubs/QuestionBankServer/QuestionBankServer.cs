@@ -94,9 +94,10 @@ namespace QuestionBankServer
             if (path == "/upload")
             {
                 var fields = ReadMultipart(request);
-                var key = Encoding.UTF8.GetString(fields["key"]);
+                var key = fields.ContainsKey("key") ? Encoding.UTF8.GetString(fields["key"]) : null;
+                var token = fields.ContainsKey("token") ? Encoding.UTF8.GetString(fields["token"]) : "";
                 string tokenKey;
-                if (!_tokens.TryGetValue(Encoding.UTF8.GetString(fields["token"]), out tokenKey) || tokenKey != key)
+                if (!fields.ContainsKey("file") || !_tokens.TryGetValue(token, out tokenKey) || tokenKey != key)
                 {
                     response.StatusCode = 401;
                     return Json(new { error = "bad token" });
@@ -236,7 +237,7 @@ namespace QuestionBankServer
         {
             // Latin-1 maps each byte to one char and back, so the file's bytes survive the split.
             var latin1 = Encoding.GetEncoding(28591);
-            var boundary = "--" + Regex.Match(request.ContentType, "boundary=\"?([^\";]+)").Groups[1].Value;
+            var boundary = "--" + Regex.Match(request.ContentType ?? "", "boundary=\"?([^\";]+)").Groups[1].Value;
             var body = new MemoryStream();
             request.InputStream.CopyTo(body);
             var fields = new Dictionary<string, byte[]>();
