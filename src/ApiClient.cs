@@ -133,10 +133,11 @@ namespace Ask.App
             var mc = string.Empty;
             try
             {
-                var sear = new ManagementObjectSearcher("SELECT ProcessorId FROM Win32_Processor");
-                foreach (ManagementObject qo in sear.Get())
+                using (var sear = new ManagementObjectSearcher("SELECT ProcessorId FROM Win32_Processor"))
+                using (var objs = sear.Get())
+                foreach (ManagementObject qo in objs)
                 {
-                    mc = qo["ProcessorId"].ToString();
+                    using (qo) mc = qo["ProcessorId"].ToString();
                     break;
                 }
             }
