@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Management;
 using System.Net;
@@ -17,7 +16,6 @@ namespace Ask.App
         public static List<AppVerResult> AppVer(int app_ver)
         {
             var url = string.Format("{0}/appver?ver={1}", _hostUrl, app_ver);
-            var sw = Stopwatch.StartNew();
             // An empty body deserializes to null, so a failed Get shows up here as a
             // NullReferenceException rather than a coded error.
             var result = JsonConvert.DeserializeObject<ApiResult<List<AppVerResult>>>(Get(url));
@@ -32,7 +30,6 @@ namespace Ask.App
             var url = _hostUrl + "/token";
             var postData = GetApiPostData();
             postData.Add("Key", key);
-            var sw = Stopwatch.StartNew();
             var result = JsonConvert.DeserializeObject<ApiResult<SimpleResult>>(Post(url, postData));
             if (result.Code != 200) throw new Exception(string.Format("{0},{1}", result.Code, result.Error));
             return result.Data.StringValue;
@@ -42,7 +39,6 @@ namespace Ask.App
         {
             var url = _hostUrl + "/availablecount";
             var postData = GetApiPostData();
-            var sw = Stopwatch.StartNew();
             var result = JsonConvert.DeserializeObject<ApiResult<SimpleResult>>(Post(url, postData));
             if (result.Code != 200) throw new Exception(string.Format("{0},{1}", result.Code, result.Error));
             return result.Data.IntValue;
@@ -73,7 +69,6 @@ namespace Ask.App
             var url = _hostUrl + "/ask";
             var postData = GetApiPostData();
             postData.Add("Question", question);
-            var sw = Stopwatch.StartNew();
             return JsonConvert.DeserializeObject<ApiResult<AskResult>>(Post(url, postData));
         }
 
@@ -82,7 +77,6 @@ namespace Ask.App
             var url = _hostUrl + "/orderuser";
             var postData = GetApiPostData();
             postData.Add("OrderNumber", orderNumber);
-            var sw = Stopwatch.StartNew();
             return JsonConvert.DeserializeObject<ApiResult<OrderUserResult>>(Post(url, postData));
         }
         public static ApiResult<LoginUserResult> Login(string user,string password)
@@ -91,7 +85,6 @@ namespace Ask.App
             var postData = GetApiPostData();
             postData.Add("Account", user);
             postData.Add("Password", password);
-            var sw = Stopwatch.StartNew();
             return JsonConvert.DeserializeObject<ApiResult<LoginUserResult>>(Post(url, postData));
         }
         /// <summary>
@@ -102,7 +95,6 @@ namespace Ask.App
         {
             var url = _hostUrl + "/isloginuser";
             var postData = GetApiPostData();
-            var sw = Stopwatch.StartNew();
             var result= JsonConvert.DeserializeObject<ApiResult<SimpleResult>>(Post(url, postData));
             if(result.Code!=200) throw new Exception(result.Error);
             user = result.Data.StringValue;
