@@ -11,7 +11,7 @@ namespace Ask.App
     {
         public static void Info(string text)
         {
-            System.Windows.MessageBox . Show(text, "提示", System.Windows.MessageBoxButton.OK, MessageBoxImage.Information);
+            System.Windows.MessageBox.Show(text, "提示", System.Windows.MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         public static void Warn(string text)
