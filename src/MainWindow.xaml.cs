@@ -134,7 +134,7 @@ namespace Ask.App
         {
             if (!_noShowPrompt)
             {
-                var prompt = new ScreensHotPromptWindow { Owner = this };
+                var prompt = new ScreenShotPromptWindow { Owner = this };
                 prompt.ShowDialog();
                 _noShowPrompt = prompt.NoShow;
             }

@@ -3,11 +3,11 @@ using System.Windows;
 namespace Ask.App
 {
     /// <summary>
-    /// ScreenSHotPrompt.xaml 的交互逻辑
+    /// ScreenShotPrompt.xaml 的交互逻辑
     /// </summary>
-    public partial class ScreensHotPromptWindow : Window
+    public partial class ScreenShotPromptWindow : Window
     {
-        public ScreensHotPromptWindow()
+        public ScreenShotPromptWindow()
         {
             InitializeComponent();
         }
