@@ -50,10 +50,10 @@ namespace Ask.App
         public int AvailableCount { get; set; }
         public string Question { get; set; }
         public string Answer { get; set; }
-        public List<ReferenceQuestioinResult> References { get; set; }
+        public List<ReferenceQuestionResult> References { get; set; }
     }
 
-    class ReferenceQuestioinResult
+    class ReferenceQuestionResult
     {
         public int Qid { get; set; }
         public string Question { get; set; }
